@@ -12,7 +12,7 @@ namespace avatar
         {
             Console.WriteLine("请将头像文件放在images文件夹下");
 
-            string[] avatarFiles = Directory.GetFiles("images\\", "*.*",
+            string[] avatarFiles = Directory.GetFiles("images/", "*.*",
                                  SearchOption.AllDirectories).Where(file =>
                                  Path.GetExtension(file).ToLower() == ".jpg" ||
                                  Path.GetExtension(file).ToLower() == ".png").ToArray();
@@ -46,7 +46,7 @@ namespace avatar
                         string avatarFile = avatarFiles[avatarIndex];
                         Console.WriteLine(avatarFile);
 
-                        string cropImage = string.Format("crop\\crop-{0}.png", avatarIndex);
+                        string cropImage = string.Format("crop/crop-{0}.png", avatarIndex);
                         CropImageToCircle(avatarFile, Color.BlueViolet, cropImage);
 
                         using (Image avatar = Image.FromFile(cropImage))
